@@ -1,0 +1,9 @@
+namespace MagicalFinderLib.WPF
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    public class WpfPlaceholder
+    {
+    }
+}
