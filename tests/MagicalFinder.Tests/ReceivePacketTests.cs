@@ -34,7 +34,8 @@ namespace MagicalFinder.Tests
                 .Concat(Wire.Tag(2, ipv6))
                 .Concat(Wire.Tag(3, 1, 8, 8, 8, 8, 8, 8, 4, 4))
                 .Concat(Wire.Tag(4, ipv6dns))
-                .Concat(Wire.Tag(5, 0xC3, 0x50)).ToArray();
+                .Concat(Wire.Tag(5, 0xC3, 0x50))
+                .Concat(Wire.Tag(6, Encoding.ASCII.GetBytes("n0nce-1"))).ToArray();
         }
 
         [Fact]
@@ -67,6 +68,7 @@ namespace MagicalFinder.Tests
                 Assert.True(r.apfp_ipv6_dns_on);
                 Assert.Equal(2, r.apfp_ipv6_dns_set_flag);
                 Assert.Equal(new[] { "2001:db8::53", "2001:db8::54" }, new[] { r.apfp_ipv6_dns_primary_dns_addr, r.apfp_ipv6_dns_secondary_dns_addr });
+                Assert.Equal("n0nce-1", r.apfp_digestauth_nonce);
             }
         }
 

@@ -117,6 +117,20 @@ namespace MagicalFinder.Tests
             Assert.Equal(132, p.Length);
         }
 
+        [Theory]
+        [InlineData(false, "n0nce-1secret")]
+        [InlineData(true, "n0nce-1c2VjcmV0")]
+        public void DigestAuthPutsMd5OfNonceAndSecretInThePasswordField(bool encode, string hashed)
+        {
+            var got = Wire.Capture(40107, () => Sender(40107, true).SendDigestAuthPacket(0x01020304, AppMac, DevMac, "NAS1@WG", "n0nce-1", "secret", encode));
+
+            byte[] p = got[0];
+            AssertHeader(p, 3, AppMac, DevMac);
+            Assert.Equal("NAS1@WG", Text(p, 34, 65));
+            Assert.Equal(System.Security.Cryptography.MD5.HashData(Encoding.ASCII.GetBytes(hashed)), p.Skip(99).Take(16));
+            Assert.Equal(new byte[] { 0x00, 0x05, 0x05, 0xC3, 0x50 }, p.Skip(132));
+        }
+
         [Fact]
         public void UnlockSendsFromPcAndTheAsciiPassword()
         {

@@ -17,6 +17,121 @@ namespace MagicalFinder.Shared
     /// </summary>
     class CommonUtility
     {
+        #region エラーコード
+
+        /// <summary>
+        /// CheckDeviceNameの戻り値
+        /// </summary>
+        public enum ERRCODE_DEVNAME
+        {
+            NONE = 0,
+            HEADINVCHAR = 1,
+            INVCHAR = 2,
+            CHARLENOVR = 3,
+        }
+
+        /// <summary>
+        /// CheckWorkGroupの戻り値
+        /// </summary>
+        public enum ERRCODE_WORKGROUP
+        {
+            NONE = 0,
+            HEADINVCHAR = 1,
+            INVCHAR = 2,
+            CHARLENOVR = 3,
+        }
+
+        /// <summary>
+        /// CheckIPAddressの戻り値
+        /// </summary>
+        public enum ERRCODE_IPV4ADDR
+        {
+            NONE = 0,
+            INPUTFAILED = 1,
+            INVALIDADDR = 2,
+            SAMESENDADDR = 3,
+            SAMEGATEWAY = 4,
+            SAMENETADDR = 5,
+            SAMEBROADCASTADDR = 6,
+            DIFFERENTGATEWAYNETWORK = 7,
+        }
+
+        /// <summary>
+        /// CheckSubnetMaskの戻り値
+        /// </summary>
+        public enum ERRCODE_IPV4SUBNET
+        {
+            NONE = 0,
+            INPUTFAILED = 1,
+            INVALIDADDR = 2,
+        }
+
+        /// <summary>
+        /// CheckDefaultGatewayの戻り値
+        /// </summary>
+        public enum ERRCODE_IPV4GATEWAY
+        {
+            NONE = 0,
+            INPUTFAILED = 1,
+            SAMENETADDR = 2,
+            SAMEBROADCASTADDR = 3,
+        }
+
+        /// <summary>
+        /// CheckDNSの戻り値
+        /// </summary>
+        public enum ERRCODE_IPV4DNS
+        {
+            NONE = 0,
+            INPUTFAILED = 1,
+            INVALIDADDR = 2,
+            SAMEBROADCASTADDR = 3,
+        }
+
+        /// <summary>
+        /// CheckIPv6Addressの戻り値
+        /// </summary>
+        public enum ERRCODE_IPV6ADDR
+        {
+            NONE = 0,
+            INPUTFAILED = 1,
+            INVALIDADDR = 2,
+            SAMESENDADDR = 3,
+            SAMEGATEWAY = 4,
+            SAMEDNS = 5,
+        }
+
+        /// <summary>
+        /// CheckIPv6AddressPrefixの戻り値
+        /// </summary>
+        public enum ERRCODE_IPV6ADDRPREFIX
+        {
+            NONE = 0,
+            INVALIDPREFIX = 1,
+        }
+
+        /// <summary>
+        /// CheckIPv6DefaultGatewayの戻り値
+        /// </summary>
+        public enum ERRCODE_IPV6GATEWAY
+        {
+            NONE = 0,
+            INPUTFAILED = 1,
+            INVALIDADDR = 2,
+        }
+
+        /// <summary>
+        /// CheckIPv6DNSの戻り値
+        /// </summary>
+        public enum ERRCODE_IPV6DNS
+        {
+            NONE = 0,
+            INPUTFAILED = 1,
+            INVALIDADDR = 2,
+        }
+
+        #endregion
+
         #region 乱数生成
 
         /// <summary>

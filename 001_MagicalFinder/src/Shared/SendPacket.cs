@@ -113,6 +113,26 @@ namespace MagicalFinder.Shared
         }
 
         /// <summary>
+        /// Hands the nonce from the device's answer and the password to the library sender, which
+        /// puts their digest in the password field.
+        /// </summary>
+        public bool SendDigestAuthPacket(uint apfp_xid, string apfp_app_mac, string apfp_mac, string apfp_dev_name, string nonce, string apfp_password, bool EncodeAuthentication)
+        {
+            try
+            {
+                sp.SendDigestAuthPacket(apfp_xid, apfp_app_mac, apfp_mac, apfp_dev_name, nonce, apfp_password, EncodeAuthentication);
+                return true;
+            }
+            catch (Exception e)
+            {
+                App.Log.Error(string.Format("IPv4Address={0}, IPv6Address={1}, PortNumber={2}, IPv6Support={3}, ProtocolVer2={4}, ClientPortNumber={5}", IPv4Address, IPv6Address, PortNumber.ToString(), IPv6Support.ToString(), ProtocolVer2.ToString(), ClientPortNumber.ToString()), this.GetType().Name, "SendDigestAuthPacket");
+                App.Log.Error(e.ToString(), this.GetType().Name, "SendDigestAuthPacket");
+
+                return false;
+            }
+        }
+
+        /// <summary>
         /// Returns false after logging when the library sender throws; the exception is not
         /// rethrown.
         /// </summary>

@@ -83,7 +83,7 @@ namespace MagicalFinder.WPF
             // Don't let us start a second instance of the WPF!
             if (!mutex.WaitOne(0, false))
             {
-                MessageBox.Show(Resources.ApplicationAlreadyRunningMessage, Resources.ApplicationName, MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show(MagicalFinder.WPF.Properties.Resources.ApplicationAlreadyRunningMessage, MagicalFinder.WPF.Properties.Resources.ApplicationName, MessageBoxButton.OK, MessageBoxImage.Hand);
                 mutex.Close();
                 // Null tells Application_Exit that this copy never owned the mutex, since
                 // ReleaseMutex throws for a mutex the caller does not hold.

@@ -6,6 +6,8 @@ namespace MagicalFinder.WPF
     using System.Threading.Tasks;
     using MagicalFinder.Shared;
     using MagicalFinderLib.Shared;
+    using SendPacket = MagicalFinder.Shared.SendPacket;
+    using ReceivePacket = MagicalFinder.Shared.ReceivePacket;
 
     /// <summary>
     /// Each exchange opens its own receive socket, sends one request and polls for a reply that

@@ -1,4 +1,3 @@
-using MagicalFinder.Nlog;
 using System;
 using MagicalFinder.Shared;
 

@@ -4,7 +4,6 @@
  */
 using MagicalFinder.Shared;
 using MagicalFinderLib.Shared;
-using MagicalFinder.Shared.Xml;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;

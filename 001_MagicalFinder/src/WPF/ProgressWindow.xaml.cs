@@ -1,4 +1,3 @@
-using MagicalFinder.Nlog;
 using MagicalFinder.WPF.Properties;
 using System;
 using System.Threading.Tasks;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
 using MagicalFinder.WPF.Properties;
-using MagicalFinder.Nlog;
 using System.Windows.Forms;
 
 namespace MagicalFinder.WPF

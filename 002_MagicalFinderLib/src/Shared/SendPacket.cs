@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
 using System.Threading.Tasks;
 
 namespace MagicalFinderLib.Shared
@@ -161,6 +162,33 @@ namespace MagicalFinderLib.Shared
         public void SendAuthPacket(uint apfp_xid, string apfp_app_mac, string apfp_mac, string apfp_dev_name, string apfp_password, bool EncodeAuthentication)
         {
             List<byte> packdatas = new List<byte>(MakeSendPacket(APF_AUTH, apfp_xid, 0, apfp_app_mac, null, null, null, 0, apfp_mac, apfp_dev_name, apfp_password, EncodeAuthentication, 0, 0, null));
+
+            if (ProtocolVer2)
+            {
+                byte[] clientPortTags = MakeClientPortPayloadTag(ClientPortNumber);
+                packdatas.AddRange(clientPortTags);
+            }
+
+            sendPacket(packdatas.ToArray());
+        }
+
+        /// <summary>
+        /// The packet SendAuthPacket sends with the name in the name field, except that the
+        /// password field 99..114 holds MD5 over the ASCII bytes of nonce + secret. The secret is
+        /// the password, Base64-encoded with APPassword first when EncodeAuthentication is true.
+        /// </summary>
+        public void SendDigestAuthPacket(uint apfp_xid, string apfp_app_mac, string apfp_mac, string apfp_dev_name, string nonce, string apfp_password, bool EncodeAuthentication)
+        {
+            byte[] SendBuffer = MakeSendPacket(APF_AUTH, apfp_xid, 0, apfp_app_mac, null, null, null, 0, apfp_mac, apfp_dev_name, "", false, 0, 0, null);
+
+            string secret = EncodeAuthentication ? new APPassword().Encode(apfp_password) : apfp_password;
+            using (MD5 md5 = MD5.Create())
+            {
+                byte[] digest = md5.ComputeHash(Encoding.ASCII.GetBytes(nonce + secret));
+                Array.Copy(digest, 0, SendBuffer, 99, digest.Length);
+            }
+
+            List<byte> packdatas = new List<byte>(SendBuffer);
 
             if (ProtocolVer2)
             {

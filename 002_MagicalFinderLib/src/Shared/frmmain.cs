@@ -52,6 +52,7 @@ namespace MagicalFinderLib.Shared
         public ushort apfp_adv_method;
         public byte apfp_adv_mode;
         public byte[] apfp_adv_data;  
+        public string apfp_digestauth_nonce;
     }
 
     /// <summary>
@@ -90,6 +91,7 @@ namespace MagicalFinderLib.Shared
         public const byte APF_IPV4_DNS_TAG = 0x03;
         public const byte APF_IPV6_DNS_TAG = 0x04;
         public const byte APF_CLIENT_PORT_TAG = 0x05;
+        public const byte APF_DIGEST_AUTH_NONCE_TAG = 0x06;
 
         /// <summary>
         /// This signature constant and the send-side values are not referenced by the receive code.
@@ -182,6 +184,7 @@ namespace MagicalFinderLib.Shared
         private const byte APF_IPV4_DNS_TAG = 0x03;
         private const byte APF_IPV6_DNS_TAG = 0x04;
         private const byte APF_CLIENT_PORT_TAG = 0x05;
+        private const byte APF_DIGEST_AUTH_NONCE_TAG = 0x06;
 
         private object LockObject = new object();
 
@@ -507,6 +510,7 @@ namespace MagicalFinderLib.Shared
                 // The client port tag is recognised but not read; its length still moves the index
                 // past it.
                 case APF_CLIENT_PORT_TAG: break;
+                case APF_DIGEST_AUTH_NONCE_TAG: AnalyzeDigestAuthNonceTag(data, index, length, ref Value); break;
                 // An unknown tag stops parsing of the remaining tags, because its layout and
                 // meaning are not known here. Values already filled in by earlier tags are kept.
                 default: return;
@@ -604,6 +608,17 @@ namespace MagicalFinderLib.Shared
             Value.apfp_ipv6_dns_secondary_dns_addr = ConvertBytestoIPAddress(SecondaryDnsAddr);
 
             Value.apfp_ipv6_dns_on = true; 
+        }
+        /// <summary>
+        /// Digest認証NONCEタグ単位の解析
+        /// </summary>
+        /// <param name="data"></param>
+        /// <param name="index"></param>
+        /// <param name="length">タグ長(ヘッダ3バイトを含む)</param>
+        private void AnalyzeDigestAuthNonceTag(byte[] data, int index, int length, ref APFPStruct Value)
+        {
+            // The nonce is the ASCII text after the three-byte tag header.
+            Value.apfp_digestauth_nonce = Encoding.ASCII.GetString(data, index + 3, length - 3);
         }
         /// <summary>
         /// IPアドレスを文字列化する
