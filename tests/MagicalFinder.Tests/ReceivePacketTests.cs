@@ -121,6 +121,25 @@ namespace MagicalFinder.Tests
         }
 
         [Fact]
+        public void AdvancedDataAnswerCarriesMethodModeAndData()
+        {
+            using (var rp = new ReceivePacket())
+            {
+                rp.OpenSocket(40206);
+                byte[] reply = Wire.Reply(10, 1, "0a:1b:2c:3d:4e:5f", "");
+                new byte[] { 0x01, 0x02, 7, 9, 8 }.CopyTo(reply, 34);
+                Wire.Send(reply, 40206);
+
+                APFPStruct r = Wire.Wait(rp, false).Single();
+                Assert.Equal(0x0102, r.apfp_adv_method);
+                Assert.Equal(7, r.apfp_adv_mode);
+                Assert.Equal(new byte[] { 9, 8, 0 }, r.apfp_adv_data.Take(3));
+                Assert.Equal(62, r.apfp_adv_data.Length);
+                Assert.Null(r.apfp_dev_name);
+            }
+        }
+
+        [Fact]
         public void IPv6ReceiverJoinsAllNodes()
         {
             IPAddress local = Wire.LinkLocal();

@@ -370,10 +370,9 @@ namespace MagicalFinderLib.Shared
             APFPValue.apfp_httppt = (ushort)IPAddress.NetworkToHostOrder(BitConverter.ToInt16(data, 26));
             APFPValue.apfp_mac = string.Format("{0:x2}:{1:x2}:{2:x2}:{3:x2}:{4:x2}:{5:x2}", data[28], data[29], data[30], data[31], data[32], data[33]);
 
-            // This branch is unreachable from the receive path, because op codes 8 and 9 are
-            // discarded earlier. Every queued record therefore carries a device name and no
-            // advanced data.
-            if (op_code == APFValue.APF_QUERY_ADVANCED_DATA || op_code == APFValue.APF_SET_ADVANCED_DATA)
+            // An advanced-data answer carries method, mode and data where other replies carry the
+            // device name.
+            if (op_code == APFValue.APF_REPLY_ADVANCED_DATA)
             {
                 APFPValue.apfp_adv_method = (ushort)IPAddress.NetworkToHostOrder(BitConverter.ToInt16(data, 34));
                 APFPValue.apfp_adv_mode = data[36];
