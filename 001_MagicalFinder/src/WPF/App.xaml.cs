@@ -89,7 +89,18 @@ namespace MagicalFinder.WPF
                 // ReleaseMutex throws for a mutex the caller does not hold.
                 mutex = null;
                 Shutdown();
+                return;
             }
+
+            // The licence agreement is shown before the main window opens and searches. The
+            // dialog is the only window while it shows, so closing it must not end the program.
+            ShutdownMode = ShutdownMode.OnExplicitShutdown;
+            if (new UserAgreementWindow().ShowDialog() != true)
+            {
+                Shutdown();
+                return;
+            }
+            ShutdownMode = ShutdownMode.OnLastWindowClose;
         }
 
         private void Application_Exit(object sender, ExitEventArgs e)
