@@ -1,6 +1,9 @@
+using System;
 using System.Linq;
 using System.Net;
+using System.Runtime.ExceptionServices;
 using System.Text;
+using System.Threading;
 using MagicalFinderLib.Shared;
 using Xunit;
 
@@ -136,6 +139,35 @@ namespace MagicalFinder.Tests
                 Assert.Equal(new byte[] { 9, 8, 0 }, r.apfp_adv_data.Take(3));
                 Assert.Equal(62, r.apfp_adv_data.Length);
                 Assert.Null(r.apfp_dev_name);
+            }
+        }
+
+        [Fact]
+        public void DisposeRightAfterOpenLeavesNoReceiveLoopRunning()
+        {
+            int spins = 0;
+            EventHandler<FirstChanceExceptionEventArgs> count = (s, e) =>
+            {
+                if (e.Exception is NullReferenceException && e.Exception.TargetSite?.DeclaringType?.FullName?.Contains(nameof(ReceivePacket)) == true)
+                    Interlocked.Increment(ref spins);
+            };
+            AppDomain.CurrentDomain.FirstChanceException += count;
+            try
+            {
+                for (int i = 0; i < 20; i++)
+                {
+                    var rp = new ReceivePacket();
+                    rp.OpenSocket(40207);
+                    rp.Dispose();
+                }
+                Thread.Sleep(200);
+                Interlocked.Exchange(ref spins, 0);
+                Thread.Sleep(300);
+                Assert.Equal(0, spins);
+            }
+            finally
+            {
+                AppDomain.CurrentDomain.FirstChanceException -= count;
             }
         }
 

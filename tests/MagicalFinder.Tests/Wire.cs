@@ -99,14 +99,15 @@ namespace MagicalFinder.Tests
         }
 
         /// <summary>
-        /// Polls the queue until it gives records, for at most three seconds.
+        /// Polls the queue until it gives records, for at most three seconds. An empty list (only
+        /// records of the other kind queued) is polled again.
         /// </summary>
         public static List<APFPStruct> Wait(ReceivePacket rp, bool discovery)
         {
             for (int i = 0; i < 150; i++)
             {
                 var list = rp.getAPFPStructList(discovery);
-                if (list != null) return list;
+                if (list != null && list.Count != 0) return list;
                 Thread.Sleep(20);
             }
             return null;

@@ -292,6 +292,10 @@ namespace MagicalFinderLib.Shared
                         }
                         catch (SocketException)
                         {
+                            // A client that bound but could not join the group is released
+                            // before the next port is tried.
+                            client?.Close();
+                            client = null;
                         }
                     }
 

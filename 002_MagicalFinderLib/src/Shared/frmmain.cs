@@ -249,14 +249,15 @@ namespace MagicalFinderLib.Shared
                 client.Client.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.ReuseAddress, true);
                 client.Client.Bind(iep);
 
-                // The socket joins the all-nodes group FF02::1 on every interface that has IPv6
-                // properties, so replies sent to that group are received whichever interface they
-                // arrive on.
+                // The socket joins the all-nodes group FF02::1 on every interface that supports
+                // IPv6 (GetIPv6Properties throws for the others), so replies sent to that group are
+                // received whichever interface they arrive on.
                 if (IPv6Support)
                 {
                     //グループ参加
                     foreach (System.Net.NetworkInformation.NetworkInterface ni in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
                     {
+                        if (!ni.Supports(System.Net.NetworkInformation.NetworkInterfaceComponent.IPv6)) continue;
                         System.Net.NetworkInformation.IPv6InterfaceProperties p = ni.GetIPProperties().GetIPv6Properties();
                         if (p != null)
                         {
@@ -265,14 +266,13 @@ namespace MagicalFinderLib.Shared
                     }
                 }
 
+                // The flag is set before the task starts, so a Dispose that runs before the task
+                // begins is not undone and the task ends at once.
+                ReceiveLoop = true;
+
                 // データ受信用のタスクを作成
                 Task.Run(() =>
                 {
-                    // The flag is set inside the task, not before it starts. If Dispose runs
-                    // before the task begins, this line can set it back to true after Dispose
-                    // cleared it.
-                    ReceiveLoop = true;
-
                     while (ReceiveLoop)
                     {
                         try
@@ -304,6 +304,7 @@ namespace MagicalFinderLib.Shared
                 {
                     foreach (System.Net.NetworkInformation.NetworkInterface ni in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
                     {
+                        if (!ni.Supports(System.Net.NetworkInformation.NetworkInterfaceComponent.IPv6)) continue;
                         System.Net.NetworkInformation.IPv6InterfaceProperties p = ni.GetIPProperties().GetIPv6Properties();
                         if (p != null)
                         {
@@ -435,6 +436,7 @@ namespace MagicalFinderLib.Shared
                             //グループ離脱
                             foreach (System.Net.NetworkInformation.NetworkInterface ni in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
                             {
+                                if (!ni.Supports(System.Net.NetworkInformation.NetworkInterfaceComponent.IPv6)) continue;
                                 System.Net.NetworkInformation.IPv6InterfaceProperties p = ni.GetIPProperties().GetIPv6Properties();
                                 if (p != null)
                                 {
