@@ -771,9 +771,7 @@ namespace MagicalFinder.Shared
 
                 byte[] ip_bytes = IPAddress.Parse(dnsaddr).GetAddressBytes();
                 // プライマリ以外は0::0を許可する
-                if (!primary && 
-                    ip_bytes[0] == 0x00 && ip_bytes[1] == 0x00 && ip_bytes[2] == 0x00 && ip_bytes[3] == 0x00 &&
-                    ip_bytes[4] == 0x00 && ip_bytes[5] == 0x00)
+                if (!primary && ip_bytes.All(b => b == 0x00))
                 {
                     return 0x00;
                 }

@@ -1072,7 +1072,7 @@ namespace MagicalFinder.WPF
                 // IPv6アドレス変更可能な場合、IPv6アドレス/IPv6アドレスプレフィックスをそれぞれ正当性チェック
                 string ipv6_addr = null;
                 string ipv6_prefix = null;
-                IPv6AddressRemovePrefix(m_ViewData.IPv6GlobalAddress, ref ipv6_addr, ref ipv6_prefix);
+                IPv6AddressRemovePrefix(m_ViewData.IPv6GlobalAddress ?? "", ref ipv6_addr, ref ipv6_prefix);
 
                 // IPv6アドレス正当性チェック
                 List<string> ipv6s = PlatformUniqueUtility.GetIPv6Address();

@@ -1089,7 +1089,7 @@ namespace MagicalFinder.WPF
 				// Splits an entry such as 2001:db8::1/64 into the address and the prefix, which
 				// are checked separately. The DNS entries are passed so the address can be
 				// compared with them.
-				IPv6AddressRemovePrefix(this.m_ViewData.IPv6GlobalAddress, ref ipv6addr, ref prefix);
+				IPv6AddressRemovePrefix(this.m_ViewData.IPv6GlobalAddress ?? "", ref ipv6addr, ref prefix);
 				var ipv6addrs = PlatformUniqueUtility.GetIPv6Address();
 				var dnss = new List<String>(){
 					this.m_ViewData.IPv6PrimaryDNSServerAddress,

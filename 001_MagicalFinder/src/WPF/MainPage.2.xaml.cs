@@ -54,7 +54,7 @@ namespace MagicalFinder.WPF
         private ReceivePacket IPv4V2_ReceivePacket { get; set; }
         private ReceivePacket IPv4V1_New_ReceivePacket { get; set; }
         private ReceivePacket IPv4V1_Old_ReceivePacket { get; set; }
-        private object LockObject = new object();
+        private static object LockObject = new object();
 
         public MainPage()
         {
@@ -194,12 +194,12 @@ namespace MagicalFinder.WPF
                 lock (LockObject)
                 {
                     //  選択した行と同等のデバイス情報を検索する
-                    FindDeviceListResult = from DeviceInfo in FindDeviceList
+                    FindDeviceListResult = (from DeviceInfo in FindDeviceList
                                            where DeviceInfo.apfp_mac == MACAddress
-                                           select DeviceInfo;
+                                           select DeviceInfo).ToList();
                 }
-                // The query runs here, not inside the lock. First throws when no device has that
-                // MAC, and the catch below logs it instead of navigating.
+                // The query runs inside the lock. First throws when no device has that MAC, and the
+                // catch below logs it instead of navigating.
                 var Device = FindDeviceListResult.First();
 
                 //  プリンタ詳細画面へ
@@ -237,9 +237,9 @@ namespace MagicalFinder.WPF
                 lock (LockObject)
                 {
                     //  選択した行と同等のデバイス情報を検索する
-                    FindDeviceListResult = from DeviceInfo in FindDeviceList
+                    FindDeviceListResult = (from DeviceInfo in FindDeviceList
                                            where DeviceInfo.apfp_mac == MACAddress
-                                           select DeviceInfo;
+                                           select DeviceInfo).ToList();
                 }
                 // Throws if the MAC is no longer in the list; the catch below logs it.
                 var Device = FindDeviceListResult.First();

@@ -43,7 +43,7 @@ namespace MagicalFinder.WPF
         private const int RECV_DISCOVERY_WAIT_TIME = 100;
 
         // 複数スレッドのため、Lockオブジェクト
-        private object LockObject = new object();
+        private static object LockObject = new object();
 
         // IPv6使用V2
         private ReceivePacket IPv6V2_ReceivePacket { get; set; }
@@ -237,9 +237,9 @@ namespace MagicalFinder.WPF
                 lock (LockObject)
                 {
                     result =
-                       from DeviceInfo in FindDeviceList
+                       (from DeviceInfo in FindDeviceList
                        where DeviceInfo.apfp_mac == MACAddress
-                       select DeviceInfo;
+                       select DeviceInfo).ToList();
                 }
 
                 // First throws when no entry has that MAC, for example after a new search has
@@ -283,9 +283,9 @@ namespace MagicalFinder.WPF
                 lock (LockObject)
                 {
                     result =
-                       from DeviceInfo in FindDeviceList
+                       (from DeviceInfo in FindDeviceList
                        where DeviceInfo.apfp_mac == MACAddress
-                       select DeviceInfo;
+                       select DeviceInfo).ToList();
                 }
 
                 DeviceInformationPage DeviceInfomation = new DeviceInformationPage(result.First());
