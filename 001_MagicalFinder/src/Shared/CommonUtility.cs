@@ -664,12 +664,12 @@ namespace MagicalFinder.Shared
                 }
 
                 // DNS関連のエラー判定
-                foreach (string dnsenty in dns)
+                foreach (string dnsentry in dns)
                 {
                     // DNS entries that are not valid IPv6 are ignored instead of raising an error.
-                    if (SimpleIPv6AddressCheck(dnsenty))
+                    if (SimpleIPv6AddressCheck(dnsentry))
                     {
-                        byte[] dns_bytes = IPAddress.Parse(dnsenty).GetAddressBytes();
+                        byte[] dns_bytes = IPAddress.Parse(dnsentry).GetAddressBytes();
                         bool dns_result = true;
                         for (int i = 0; i < ip_bytes.Length; i++)
                         {
@@ -855,9 +855,9 @@ namespace MagicalFinder.Shared
 
             UInt32 win_ipaddr = BitConverter.ToUInt32(ipAddress_win.GetAddressBytes(), 0);
             UInt32 subnet_mask = BitConverter.ToUInt32(subnetMask.GetAddressBytes(), 0);
-            UInt32 dev_ipaddr2 = BitConverter.ToUInt32(ipAddress_air.GetAddressBytes(), 0);
+            UInt32 air_ipaddr = BitConverter.ToUInt32(ipAddress_air.GetAddressBytes(), 0);
 
-            if ((win_ipaddr & subnet_mask) != (dev_ipaddr2 & subnet_mask))
+            if ((win_ipaddr & subnet_mask) != (air_ipaddr & subnet_mask))
             {
                 return false;
             }

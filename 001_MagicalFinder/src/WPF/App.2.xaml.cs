@@ -358,7 +358,7 @@ namespace MagicalFinder.WPF
         /// AuthStatus stays 0xff and Password stays null when the send failed, no matching reply
         /// arrived or an exception occurred.
         /// </summary>
-        public struct PasswordChekcResult
+        public struct PasswordCheckResult
         {
             public byte AuthStatus;
             public string Password;
@@ -370,13 +370,13 @@ namespace MagicalFinder.WPF
         /// <param name="SelectedDevice"></param>
         /// <param name="Password"></param>
         /// <returns></returns>
-        public static async Task<PasswordChekcResult> PasswordCheck(FindDeviceInfo SelectedDevice, string Password, bool EncodeAuthentication)
+        public static async Task<PasswordCheckResult> PasswordCheck(FindDeviceInfo SelectedDevice, string Password, bool EncodeAuthentication)
         {
             App.Log.Info("START", classname, "PasswordCheck");
             App.Log.Debug($"Password=***, EncodeAuthentication={EncodeAuthentication.ToString()}", classname, "PasswordCheck");
 
             ReceivePacket rp = null;
-            var result = new PasswordChekcResult();
+            var result = new PasswordCheckResult();
             result.AuthStatus = (byte)0xff;
             result.Password = null;
             CommonUtility cu = new CommonUtility();

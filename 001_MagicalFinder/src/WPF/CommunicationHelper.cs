@@ -22,7 +22,7 @@ namespace MagicalFinder.WPF
             public bool SetupSuccess;
         }
 
-        public struct PasswordChekcResult
+        public struct PasswordCheckResult
         {
             public byte AuthStatus;
             public string Password;
@@ -216,13 +216,13 @@ namespace MagicalFinder.WPF
         /// <param name="SelectedDevice">機器情報</param>
         /// <param name="Password">認証用パスワード</param>
         /// <returns>認証結果</returns>
-        public static async Task<PasswordChekcResult> PasswordCheck(FindDeviceInfo SelectedDevice, string Password, bool EncodeAuthentication)
+        public static async Task<PasswordCheckResult> PasswordCheck(FindDeviceInfo SelectedDevice, string Password, bool EncodeAuthentication)
         {
             App.Log.Info("START", classname, "PasswordCheck");
             App.Log.Debug(string.Format("EncodeAuthentication={0}", EncodeAuthentication.ToString()), classname, "PasswordCheck");
 
             ReceivePacket rp = null;
-            PasswordChekcResult result = new PasswordChekcResult();
+            PasswordCheckResult result = new PasswordCheckResult();
             // 255 is returned when the device never answers. Any reply overwrites it with the
             // device's status.
             result.AuthStatus = 255;

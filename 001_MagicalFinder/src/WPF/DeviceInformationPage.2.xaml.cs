@@ -394,7 +394,7 @@ namespace MagicalFinder.WPF
                 }
 
                 //パスワードチェック
-                CommunicationHelper.PasswordChekcResult passwordCheckResult = new CommunicationHelper.PasswordChekcResult();
+                CommunicationHelper.PasswordCheckResult passwordCheckResult = new CommunicationHelper.PasswordCheckResult();
                 // The progress window runs this delegate. Results are copied into
                 // passwordCheckResult, which is captured by the closure, because the delegate
                 // returns nothing. If the check throws, AuthStatus keeps its default, the failure
@@ -407,7 +407,7 @@ namespace MagicalFinder.WPF
                         //Base64か判定
                         bool IsEncodeAuthentication = APFPUtil.CheckEncodeAuthentication(SelectedDevice.apfp_op, SelectedDevice.APFP_BASE64);
 
-                        Task<CommunicationHelper.PasswordChekcResult> task = CommunicationHelper.PasswordCheck(SelectedDevice, PasswordDialog.PasswordText, IsEncodeAuthentication);
+                        Task<CommunicationHelper.PasswordCheckResult> task = CommunicationHelper.PasswordCheck(SelectedDevice, PasswordDialog.PasswordText, IsEncodeAuthentication);
                         // Blocks until the password check finishes, so Result is read only after
                         // completion. The exception from a faulted task is caught below.
                         task.Wait();

@@ -374,14 +374,14 @@ namespace MagicalFinder.WPF
                 // This result is created before the progress window so the lambda can fill it in.
                 // If the check throws, it keeps its initial values, and those values are what
                 // IsSuccessAuthStatus sees below.
-                var passwordCheckResult = new CommunicationHelper.PasswordChekcResult();
+                var passwordCheckResult = new CommunicationHelper.PasswordCheckResult();
                 var progressWindow = new ProgressWindow(Properties.Resources.AuthenticatingMessage, () =>
                 {
                     App.Log.Info("Task START", this.GetType().Name, "IPSettingButton_Click");
                     try
                     {
-                        bool isWssOperationCode = APFPUtil.CheckEncodeAuthentication(SelectedDevice.apfp_op, SelectedDevice.APFP_BASE64);
-                        var task = CommunicationHelper.PasswordCheck(SelectedDevice, PasswordDialog.PasswordText, isWssOperationCode);
+                        bool IsEncodeAuthentication = APFPUtil.CheckEncodeAuthentication(SelectedDevice.apfp_op, SelectedDevice.APFP_BASE64);
+                        var task = CommunicationHelper.PasswordCheck(SelectedDevice, PasswordDialog.PasswordText, IsEncodeAuthentication);
                         // Wait blocks the thread running the lambda until the check finishes. A
                         // failure inside the task arrives as an AggregateException and is only
                         // logged.
@@ -486,26 +486,26 @@ namespace MagicalFinder.WPF
             App.Log.Info("START", this.GetType().Name, MethodBase.GetCurrentMethod().Name);
 
             // 画面が起動していないか確認する
-            var IPInformationPage = Application.Current.Windows.OfType<IPInformationWindow>().FirstOrDefault();
-            if (IPInformationPage == null)
+            var IPWindow = Application.Current.Windows.OfType<IPInformationWindow>().FirstOrDefault();
+            if (IPWindow == null)
             {
                 // このパソコンの情報ポップアップ画面を起動
-                IPInformationPage = new IPInformationWindow();
-                var MainPage = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-                if (MainPage != null)
+                IPWindow = new IPInformationWindow();
+                var MainWin = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
+                if (MainWin != null)
                 {
-                    IPInformationPage.WindowStartupLocation = WindowStartupLocation.Manual;
-                    IPInformationPage.Top = MainPage.Top;
+                    IPWindow.WindowStartupLocation = WindowStartupLocation.Manual;
+                    IPWindow.Top = MainWin.Top;
                     // Places the popup against the right edge of the main window, aligned with its
                     // top. Without a main window, the default startup location is used.
-                    IPInformationPage.Left = MainPage.Left + MainPage.Width;
+                    IPWindow.Left = MainWin.Left + MainWin.Width;
                 }
-                IPInformationPage.Show();
+                IPWindow.Show();
             }
             else
             {
                 // このパソコンの情報ポップアップ画面を閉じる
-                IPInformationPage.Close();
+                IPWindow.Close();
             }
 
             App.Log.Info("END", this.GetType().Name, MethodBase.GetCurrentMethod().Name);

@@ -47,7 +47,7 @@ namespace MagicalFinder.WPF
             }
 
             // IP Addresses のドロップダウンを表示
-            foreach (PlatformUniqueUtility.NICParamter NICInfo in PlatformUniqueUtility.GetNicInfomation())
+            foreach (PlatformUniqueUtility.NICParameter NICInfo in PlatformUniqueUtility.GetNicInformation())
             {
                 AddRow(NICInfo);
             }
@@ -61,13 +61,13 @@ namespace MagicalFinder.WPF
         /// adapter name and the IPv4 section, and rows 7 to 11 the IPv6 section. Values are
         /// read-only TextBoxes with no border so they can be selected and copied.
         /// </summary>
-        private void AddRow(PlatformUniqueUtility.NICParamter NICInfo)
+        private void AddRow(PlatformUniqueUtility.NICParameter NICInfo)
         {
             App.Log.Info("START", GetType().Name, MethodBase.GetCurrentMethod().Name);
 
             Border b = new Border();
             // The border is added to NICList before it is configured. Adapters therefore appear
-            // top to bottom in the order GetNicInfomation returns them.
+            // top to bottom in the order GetNicInformation returns them.
             NICList.Children.Add(b);
             b.BorderBrush = Brushes.Silver;
             // Only the bottom edge is drawn, giving a separator line under each adapter.
@@ -81,36 +81,36 @@ namespace MagicalFinder.WPF
             // NICInfoIndex is pre-incremented, so the first adapter is numbered 1, the second 2,
             // and so on. The count is kept per window instance and is never reset, which is why
             // Loaded must not add rows a second time.
-            Label label0 = new Label() { Content = String.Format(Properties.Resources.NetworkText, ++NICInfoIndex), FontSize = 14, HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left, FontWeight = FontWeights.Bold };
-            Label label1 = new Label() { Content = Properties.Resources.IPv4Information, Margin = new Thickness(10, 0, 0, 0), HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left };
-            Label label2 = new Label() { Content = Properties.Resources.IPv4AddressLabelText, FontSize = 11, Margin = new Thickness(20, 0, 0, 0), HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left };
-            Label label3 = new Label() { Content = Properties.Resources.SubnetMaskLabelText, FontSize = 11, Margin = new Thickness(20, 0, 0, 0), HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left };
-            Label label4 = new Label() { Content = Properties.Resources.DefaultGatewayLabelText, FontSize = 11, Margin = new Thickness(20, 0, 0, 0), HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left };
-            Label label5 = new Label() { Content = Properties.Resources.PrimaryDNSLabelText, FontSize = 11, Margin = new Thickness(20, 0, 0, 0), HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left };
-            Label label6 = new Label() { Content = Properties.Resources.SecondaryDNSLabelText, FontSize = 11, Margin = new Thickness(20, 0, 0, 0), HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left };
-            Label label7 = new Label() { Content = Properties.Resources.IPv6Information, Margin = new Thickness(10, 0, 0, 0), HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left };
-            Label label8 = new Label() { Content = Properties.Resources.IPv6AddressLabelText, FontSize = 11, Margin = new Thickness(20, 0, 0, 0), HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left };
+            Label networkLabel = new Label() { Content = String.Format(Properties.Resources.NetworkText, ++NICInfoIndex), FontSize = 14, HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left, FontWeight = FontWeights.Bold };
+            Label ipv4TitleLabel = new Label() { Content = Properties.Resources.IPv4Information, Margin = new Thickness(10, 0, 0, 0), HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left };
+            Label ipv4AddressLabel = new Label() { Content = Properties.Resources.IPv4AddressLabelText, FontSize = 11, Margin = new Thickness(20, 0, 0, 0), HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left };
+            Label ipv4SubnetMaskLabel = new Label() { Content = Properties.Resources.SubnetMaskLabelText, FontSize = 11, Margin = new Thickness(20, 0, 0, 0), HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left };
+            Label ipv4GatewayLabel = new Label() { Content = Properties.Resources.DefaultGatewayLabelText, FontSize = 11, Margin = new Thickness(20, 0, 0, 0), HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left };
+            Label ipv4PrimaryDNSLabel = new Label() { Content = Properties.Resources.PrimaryDNSLabelText, FontSize = 11, Margin = new Thickness(20, 0, 0, 0), HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left };
+            Label ipv4SecondaryDNSLabel = new Label() { Content = Properties.Resources.SecondaryDNSLabelText, FontSize = 11, Margin = new Thickness(20, 0, 0, 0), HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left };
+            Label ipv6TitleLabel = new Label() { Content = Properties.Resources.IPv6Information, Margin = new Thickness(10, 0, 0, 0), HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left };
+            Label ipv6AddressLabel = new Label() { Content = Properties.Resources.IPv6AddressLabelText, FontSize = 11, Margin = new Thickness(20, 0, 0, 0), HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left };
             // Default gateway and DNS caption resources are reused for the IPv6 rows. The section
             // heading above them tells the two sets apart.
-            Label label9 = new Label() { Content = Properties.Resources.DefaultGatewayLabelText, FontSize = 11, Margin = new Thickness(20, 0, 0, 0), HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left };
-            Label label10 = new Label() { Content = Properties.Resources.PrimaryDNSLabelText, FontSize = 11, Margin = new Thickness(20, 0, 0, 0), HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left };
-            Label label11 = new Label() { Content = Properties.Resources.SecondaryDNSLabelText, FontSize = 11, Margin = new Thickness(20, 0, 0, 0), HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left };
-            TextBox text0 = new TextBox() { Text = NICInfo.NICName, FontSize = 14, VerticalAlignment = System.Windows.VerticalAlignment.Center, HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left, IsReadOnly = true, BorderThickness = new Thickness(0) };
+            Label ipv6GatewayLabel = new Label() { Content = Properties.Resources.DefaultGatewayLabelText, FontSize = 11, Margin = new Thickness(20, 0, 0, 0), HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left };
+            Label ipv6PrimaryDNSLabel = new Label() { Content = Properties.Resources.PrimaryDNSLabelText, FontSize = 11, Margin = new Thickness(20, 0, 0, 0), HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left };
+            Label ipv6SecondaryDNSLabel = new Label() { Content = Properties.Resources.SecondaryDNSLabelText, FontSize = 11, Margin = new Thickness(20, 0, 0, 0), HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left };
+            TextBox nicNameText = new TextBox() { Text = NICInfo.NICName, FontSize = 14, VerticalAlignment = System.Windows.VerticalAlignment.Center, HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left, IsReadOnly = true, BorderThickness = new Thickness(0) };
             // A blank label fills column 1 of a section heading row so that row keeps a value cell
             // like the others; it is collapsed with its heading.
-            Label label12 = new Label() { Content = " " }; // 隙間スペース用
+            Label ipv4TitleSpacer = new Label() { Content = " " }; // 隙間スペース用
             // A null value becomes an empty string so the TextBox never receives null. The
             // emptiness test here matches the one that later hides the row.
-            TextBox text1 = new TextBox() { Text = (!String.IsNullOrEmpty(NICInfo.IPv4Address) ? NICInfo.IPv4Address : ""), FontSize = 13, Margin = new Thickness(20, 0, 0, 0), VerticalAlignment = System.Windows.VerticalAlignment.Center, HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left, IsReadOnly = true, BorderThickness = new Thickness(0) };
-            TextBox text2 = new TextBox() { Text = (!String.IsNullOrEmpty(NICInfo.IPv4SubnetMask) ? NICInfo.IPv4SubnetMask : ""), FontSize = 13, Margin = new Thickness(20, 0, 0, 0), VerticalAlignment = System.Windows.VerticalAlignment.Center, HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left, IsReadOnly = true, BorderThickness = new Thickness(0) };
-            TextBox text3 = new TextBox() { Text = (!String.IsNullOrEmpty(NICInfo.IPv4DefaultGateway) ? NICInfo.IPv4DefaultGateway : ""), FontSize = 13, Margin = new Thickness(20, 0, 0, 0), VerticalAlignment = System.Windows.VerticalAlignment.Center, HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left, IsReadOnly = true, BorderThickness = new Thickness(0) };
-            TextBox text4 = new TextBox() { Text = (!String.IsNullOrEmpty(NICInfo.IPv4PrimaryDNS) ? NICInfo.IPv4PrimaryDNS : ""), FontSize = 13, Margin = new Thickness(20, 0, 0, 0), VerticalAlignment = System.Windows.VerticalAlignment.Center, HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left, IsReadOnly = true, BorderThickness = new Thickness(0) };
-            TextBox text5 = new TextBox() { Text = (!String.IsNullOrEmpty(NICInfo.IPv4SecondaryDNS) ? NICInfo.IPv4SecondaryDNS : ""), FontSize = 13, Margin = new Thickness(20, 0, 0, 0), VerticalAlignment = System.Windows.VerticalAlignment.Center, HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left, IsReadOnly = true, BorderThickness = new Thickness(0) };
-            Label label13 = new Label() { Content = " " }; // 隙間スペース用
-            TextBox text6 = new TextBox() { Text = (!String.IsNullOrEmpty(NICInfo.IPv6GlobalAddress) ? NICInfo.IPv6GlobalAddress : ""), FontSize = 13, Margin = new Thickness(20, 0, 0, 0), VerticalAlignment = System.Windows.VerticalAlignment.Center, HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left, IsReadOnly = true, BorderThickness = new Thickness(0) };
-            TextBox text7 = new TextBox() { Text = (!String.IsNullOrEmpty(NICInfo.IPv6DefaultGateway) ? NICInfo.IPv6DefaultGateway : ""), FontSize = 13, Margin = new Thickness(20, 0, 0, 0), VerticalAlignment = System.Windows.VerticalAlignment.Center, HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left, IsReadOnly = true, BorderThickness = new Thickness(0) };
-            TextBox text8 = new TextBox() { Text = (!String.IsNullOrEmpty(NICInfo.IPv6PrimaryDNS) ? NICInfo.IPv6PrimaryDNS : ""), FontSize = 13, Margin = new Thickness(20, 0, 0, 0), VerticalAlignment = System.Windows.VerticalAlignment.Center, HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left, IsReadOnly = true, BorderThickness = new Thickness(0) };
-            TextBox text9 = new TextBox() { Text = (!String.IsNullOrEmpty(NICInfo.IPv6SecondaryDNS) ? NICInfo.IPv6SecondaryDNS : ""), FontSize = 13, Margin = new Thickness(20, 0, 0, 0), VerticalAlignment = System.Windows.VerticalAlignment.Center, HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left, IsReadOnly = true, BorderThickness = new Thickness(0) };
+            TextBox ipv4AddressText = new TextBox() { Text = (!String.IsNullOrEmpty(NICInfo.IPv4Address) ? NICInfo.IPv4Address : ""), FontSize = 13, Margin = new Thickness(20, 0, 0, 0), VerticalAlignment = System.Windows.VerticalAlignment.Center, HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left, IsReadOnly = true, BorderThickness = new Thickness(0) };
+            TextBox ipv4SubnetMaskText = new TextBox() { Text = (!String.IsNullOrEmpty(NICInfo.IPv4SubnetMask) ? NICInfo.IPv4SubnetMask : ""), FontSize = 13, Margin = new Thickness(20, 0, 0, 0), VerticalAlignment = System.Windows.VerticalAlignment.Center, HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left, IsReadOnly = true, BorderThickness = new Thickness(0) };
+            TextBox ipv4GatewayText = new TextBox() { Text = (!String.IsNullOrEmpty(NICInfo.IPv4DefaultGateway) ? NICInfo.IPv4DefaultGateway : ""), FontSize = 13, Margin = new Thickness(20, 0, 0, 0), VerticalAlignment = System.Windows.VerticalAlignment.Center, HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left, IsReadOnly = true, BorderThickness = new Thickness(0) };
+            TextBox ipv4PrimaryDNSText = new TextBox() { Text = (!String.IsNullOrEmpty(NICInfo.IPv4PrimaryDNS) ? NICInfo.IPv4PrimaryDNS : ""), FontSize = 13, Margin = new Thickness(20, 0, 0, 0), VerticalAlignment = System.Windows.VerticalAlignment.Center, HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left, IsReadOnly = true, BorderThickness = new Thickness(0) };
+            TextBox ipv4SecondaryDNSText = new TextBox() { Text = (!String.IsNullOrEmpty(NICInfo.IPv4SecondaryDNS) ? NICInfo.IPv4SecondaryDNS : ""), FontSize = 13, Margin = new Thickness(20, 0, 0, 0), VerticalAlignment = System.Windows.VerticalAlignment.Center, HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left, IsReadOnly = true, BorderThickness = new Thickness(0) };
+            Label ipv6TitleSpacer = new Label() { Content = " " }; // 隙間スペース用
+            TextBox ipv6AddressText = new TextBox() { Text = (!String.IsNullOrEmpty(NICInfo.IPv6GlobalAddress) ? NICInfo.IPv6GlobalAddress : ""), FontSize = 13, Margin = new Thickness(20, 0, 0, 0), VerticalAlignment = System.Windows.VerticalAlignment.Center, HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left, IsReadOnly = true, BorderThickness = new Thickness(0) };
+            TextBox ipv6GatewayText = new TextBox() { Text = (!String.IsNullOrEmpty(NICInfo.IPv6DefaultGateway) ? NICInfo.IPv6DefaultGateway : ""), FontSize = 13, Margin = new Thickness(20, 0, 0, 0), VerticalAlignment = System.Windows.VerticalAlignment.Center, HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left, IsReadOnly = true, BorderThickness = new Thickness(0) };
+            TextBox ipv6PrimaryDNSText = new TextBox() { Text = (!String.IsNullOrEmpty(NICInfo.IPv6PrimaryDNS) ? NICInfo.IPv6PrimaryDNS : ""), FontSize = 13, Margin = new Thickness(20, 0, 0, 0), VerticalAlignment = System.Windows.VerticalAlignment.Center, HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left, IsReadOnly = true, BorderThickness = new Thickness(0) };
+            TextBox ipv6SecondaryDNSText = new TextBox() { Text = (!String.IsNullOrEmpty(NICInfo.IPv6SecondaryDNS) ? NICInfo.IPv6SecondaryDNS : ""), FontSize = 13, Margin = new Thickness(20, 0, 0, 0), VerticalAlignment = System.Windows.VerticalAlignment.Center, HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left, IsReadOnly = true, BorderThickness = new Thickness(0) };
 
             // "Network <One>" のタイトルと、IP 情報用テーブルはセットで追加
             g.Children.Add(new Grid()
@@ -138,71 +138,72 @@ namespace MagicalFinder.WPF
                 },
                 Children =
                 {
-                    label0, label1, label2, label3, label4, label5, label6, label7, label8, label9, label10, label11, text0, label12, text1, text2,
-                        text3, text4, text5, label13, text6, text7, text8, text9,
+                    networkLabel, ipv4TitleLabel, ipv4AddressLabel, ipv4SubnetMaskLabel, ipv4GatewayLabel, ipv4PrimaryDNSLabel, ipv4SecondaryDNSLabel, ipv6TitleLabel, ipv6AddressLabel, ipv6GatewayLabel, ipv6PrimaryDNSLabel, ipv6SecondaryDNSLabel, nicNameText, ipv4TitleSpacer, ipv4AddressText, ipv4SubnetMaskText,
+                        ipv4GatewayText, ipv4PrimaryDNSText, ipv4SecondaryDNSText, ipv6TitleSpacer, ipv6AddressText, ipv6GatewayText, ipv6PrimaryDNSText, ipv6SecondaryDNSText,
                 }
             });
             // 「行」と「列」を指定※左上の座標を「0行0列」と捉える
-            Grid.SetRow(label0, 0);
-            Grid.SetColumn(label0, 0);
-            Grid.SetRow(text0, 0);
-            Grid.SetColumn(text0, 1);
+            Grid.SetRow(networkLabel, 0);
+            Grid.SetColumn(networkLabel, 0);
+            Grid.SetRow(nicNameText, 0);
+            Grid.SetColumn(nicNameText, 1);
 
-            Grid.SetRow(label1, 1);
-            Grid.SetColumn(label1, 0);
-            Grid.SetRow(label12, 1);
-            Grid.SetColumn(label12, 1);
-            Grid.SetRow(label2, 2);
-            Grid.SetColumn(label2, 0);
-            Grid.SetRow(text1, 2);
-            Grid.SetColumn(text1, 1);
-            Grid.SetRow(label3, 3);
-            Grid.SetColumn(label3, 0);
-            Grid.SetRow(text2, 3);
-            Grid.SetColumn(text2, 1);
-            Grid.SetRow(label4, 4);
-            Grid.SetColumn(label4, 0);
-            Grid.SetRow(text3, 4);
-            Grid.SetColumn(text3, 1);
-            Grid.SetRow(label5, 5);
-            Grid.SetColumn(label5, 0);
-            Grid.SetRow(text4, 5);
-            Grid.SetColumn(text4, 1);
-            Grid.SetRow(label6, 6);
-            Grid.SetColumn(label6, 0);
-            Grid.SetRow(text5, 6);
-            Grid.SetColumn(text5, 1);
+            Grid.SetRow(ipv4TitleLabel, 1);
+            Grid.SetColumn(ipv4TitleLabel, 0);
+            Grid.SetRow(ipv4TitleSpacer, 1);
+            Grid.SetColumn(ipv4TitleSpacer, 1);
+            Grid.SetRow(ipv4AddressLabel, 2);
+            Grid.SetColumn(ipv4AddressLabel, 0);
+            Grid.SetRow(ipv4AddressText, 2);
+            Grid.SetColumn(ipv4AddressText, 1);
+            Grid.SetRow(ipv4SubnetMaskLabel, 3);
+            Grid.SetColumn(ipv4SubnetMaskLabel, 0);
+            Grid.SetRow(ipv4SubnetMaskText, 3);
+            Grid.SetColumn(ipv4SubnetMaskText, 1);
+            Grid.SetRow(ipv4GatewayLabel, 4);
+            Grid.SetColumn(ipv4GatewayLabel, 0);
+            Grid.SetRow(ipv4GatewayText, 4);
+            Grid.SetColumn(ipv4GatewayText, 1);
+            Grid.SetRow(ipv4PrimaryDNSLabel, 5);
+            Grid.SetColumn(ipv4PrimaryDNSLabel, 0);
+            Grid.SetRow(ipv4PrimaryDNSText, 5);
+            Grid.SetColumn(ipv4PrimaryDNSText, 1);
+            Grid.SetRow(ipv4SecondaryDNSLabel, 6);
+            Grid.SetColumn(ipv4SecondaryDNSLabel, 0);
+            Grid.SetRow(ipv4SecondaryDNSText, 6);
+            Grid.SetColumn(ipv4SecondaryDNSText, 1);
 
-            Grid.SetRow(label7, 7);
-            Grid.SetColumn(label7, 0);
-            Grid.SetRow(label13, 7);
-            Grid.SetColumn(label13, 1);
-            Grid.SetRow(label8, 8);
-            Grid.SetColumn(label8, 0);
-            Grid.SetRow(text6, 8);
-            Grid.SetColumn(text6, 1);
-            Grid.SetRow(label9, 9);
-            Grid.SetColumn(label9, 0);
-            Grid.SetRow(text7, 9);
-            Grid.SetColumn(text7, 1);
-            Grid.SetRow(label10, 10);
-            Grid.SetColumn(label10, 0);
-            Grid.SetRow(text8, 10);
-            Grid.SetColumn(text8, 1);
-            Grid.SetRow(label11, 11);
-            Grid.SetColumn(label11, 0);
-            Grid.SetRow(text9, 11);
-            Grid.SetColumn(text9, 1);
+            Grid.SetRow(ipv6TitleLabel, 7);
+            Grid.SetColumn(ipv6TitleLabel, 0);
+            Grid.SetRow(ipv6TitleSpacer, 7);
+            Grid.SetColumn(ipv6TitleSpacer, 1);
+            Grid.SetRow(ipv6AddressLabel, 8);
+            Grid.SetColumn(ipv6AddressLabel, 0);
+            Grid.SetRow(ipv6AddressText, 8);
+            Grid.SetColumn(ipv6AddressText, 1);
+            Grid.SetRow(ipv6GatewayLabel, 9);
+            Grid.SetColumn(ipv6GatewayLabel, 0);
+            Grid.SetRow(ipv6GatewayText, 9);
+            Grid.SetColumn(ipv6GatewayText, 1);
+            Grid.SetRow(ipv6PrimaryDNSLabel, 10);
+            Grid.SetColumn(ipv6PrimaryDNSLabel, 0);
+            Grid.SetRow(ipv6PrimaryDNSText, 10);
+            Grid.SetColumn(ipv6PrimaryDNSText, 1);
+            Grid.SetRow(ipv6SecondaryDNSLabel, 11);
+            Grid.SetColumn(ipv6SecondaryDNSLabel, 0);
+            Grid.SetRow(ipv6SecondaryDNSText, 11);
+            Grid.SetColumn(ipv6SecondaryDNSText, 1);
 
             // IPアドレス情報が無い場合はそのエリアを非表示にする
             bool visibleIPv4Title = false;
             bool visibleIPv6Title = false;
 
             // Children are addressed by their position in the inner grid's Children initializer,
-            // not by row: 0–11 are label0–label11, 12 is text0, 13 is label12, 14–18 are
-            // text1–text5, 19 is label13, 20–23 are text6–text9. So IPv4 Address pairs Children[2]
-            // (label2) with Children[14] (text1). Reordering or inserting anything in that
-            // initializer silently hides the wrong controls.
+            // not by row: 0–11 are networkLabel–ipv6SecondaryDNSLabel, 12 is nicNameText, 13 is
+            // ipv4TitleSpacer, 14–18 are ipv4AddressText–ipv4SecondaryDNSText, 19 is
+            // ipv6TitleSpacer, 20–23 are ipv6AddressText–ipv6SecondaryDNSText. So IPv4 Address
+            // pairs Children[2] (ipv4AddressLabel) with Children[14] (ipv4AddressText). Reordering
+            // or inserting anything in that initializer silently hides the wrong controls.
             if (String.IsNullOrEmpty(NICInfo.IPv4Address))
             {
                 ((Grid)g.Children[0]).Children[2].Visibility = Visibility.Collapsed;
@@ -253,8 +254,8 @@ namespace MagicalFinder.WPF
                 visibleIPv4Title = true;
             }
 
-            // IPv6 uses only the global address. The row for it is Children[8] (label8) and
-            // Children[20] (text6).
+            // IPv6 uses only the global address. The row for it is Children[8] (ipv6AddressLabel)
+            // and Children[20] (ipv6AddressText).
             if (String.IsNullOrEmpty(NICInfo.IPv6GlobalAddress))
             {
                 ((Grid)g.Children[0]).Children[8].Visibility = Visibility.Collapsed;
@@ -296,16 +297,16 @@ namespace MagicalFinder.WPF
             }
 
             // The IPv4 heading row is collapsed only when all five IPv4 values are null or empty.
-            // Children[1] is label1 and Children[13] is the spacer label12 in the same row, so the
-            // whole row goes.
+            // Children[1] is ipv4TitleLabel and Children[13] is the spacer ipv4TitleSpacer in the
+            // same row, so the whole row goes.
             if (!visibleIPv4Title)
             {
                 ((Grid)g.Children[0]).Children[1].Visibility = Visibility.Collapsed;
                 ((Grid)g.Children[0]).Children[13].Visibility = Visibility.Collapsed;
             }
 
-            // Same rule for IPv6: Children[7] is label7 and Children[19] is the spacer label13,
-            // collapsed only when all four IPv6 values are empty.
+            // Same rule for IPv6: Children[7] is ipv6TitleLabel and Children[19] is the spacer
+            // ipv6TitleSpacer, collapsed only when all four IPv6 values are empty.
             if (!visibleIPv6Title)
             {
                 ((Grid)g.Children[0]).Children[7].Visibility = Visibility.Collapsed;

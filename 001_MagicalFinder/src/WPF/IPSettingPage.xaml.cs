@@ -1003,8 +1003,8 @@ namespace MagicalFinder.WPF
 				var apfpUtility = new APFPUtility();
 				// The WSS flag is passed on to the CommonUtility checks and selects the WSS
 				// wording of the messages.
-				var device_is_windows_80 = apfpUtility.IsWSSOperationCode(SelectedDevice.apfp_op);
-				if (!CheckDeviceName(this.m_ViewData.DeviceName, device_is_windows_80, ref ErrMessage))
+				var isWSS = apfpUtility.IsWSSOperationCode(SelectedDevice.apfp_op);
+				if (!CheckDeviceName(this.m_ViewData.DeviceName, isWSS, ref ErrMessage))
 				{
 					App.Log.Error("CheckDeviceName Failed", GetType().Name, MethodInfo.GetCurrentMethod().Name);
 					App.Log.Info("END false", GetType().Name, MethodInfo.GetCurrentMethod().Name);
@@ -1012,7 +1012,7 @@ namespace MagicalFinder.WPF
 				}
 				
 				//CommonUtilityを利用して、ワークグループ履歴に対して入力許容範囲のチェックを行う
-				if (!CheckWorkGroup(this.m_ViewData.DeviceWorkGroup, device_is_windows_80, ref ErrMessage))
+				if (!CheckWorkGroup(this.m_ViewData.DeviceWorkGroup, isWSS, ref ErrMessage))
 				{
 					App.Log.Error("CheckWorkGroup Failed", GetType().Name, MethodInfo.GetCurrentMethod().Name);
 					App.Log.Info("END false", GetType().Name, MethodInfo.GetCurrentMethod().Name);
@@ -1210,10 +1210,10 @@ namespace MagicalFinder.WPF
 		private bool CheckDeviceName(String devicename, bool windows, ref String errormessage)
 		{
 			var commonUtility = new CommonUtility();
-			var byterr = commonUtility.CheckDeviceName(this.m_ViewData.DeviceName, windows);
-		    errormessage = ConvertDeviceNameErrorCodeToString(byterr, windows);
+			var errorcode = commonUtility.CheckDeviceName(this.m_ViewData.DeviceName, windows);
+		    errormessage = ConvertDeviceNameErrorCodeToString(errorcode, windows);
 		    
-		    if (byterr != 0)
+		    if (errorcode != 0)
 		    {
 		    	return false;
 		    }
@@ -1247,10 +1247,10 @@ namespace MagicalFinder.WPF
 		private bool CheckWorkGroup(String workgroup, bool windows, ref String errormessage)
 		{
 			var commonUtility = new CommonUtility();
-			var byterr = commonUtility.CheckWorkGroup(workgroup, windows);
-		    errormessage = ConvertWorkGroupErrorCodeToString(byterr, windows);
+			var errorcode = commonUtility.CheckWorkGroup(workgroup, windows);
+		    errormessage = ConvertWorkGroupErrorCodeToString(errorcode, windows);
 		    
-		    if (byterr != 0)
+		    if (errorcode != 0)
 		    {
 		    	return false;
 		    }
@@ -1284,10 +1284,10 @@ namespace MagicalFinder.WPF
 			// Returns the raw code instead of a bool, so CheckInputParameters can tell the soft
 			// gateway-network result from hard errors.
 			var commonUtility = new CommonUtility();
-			var byterr = commonUtility.CheckIPAddress(ipaddr, app_ipaddr, subnetmask, gateway);
-		    errormessage = ConvertIPv4AddressErrorCodeToString(byterr);
+			var errorcode = commonUtility.CheckIPAddress(ipaddr, app_ipaddr, subnetmask, gateway);
+		    errormessage = ConvertIPv4AddressErrorCodeToString(errorcode);
 		    
-		    return byterr;
+		    return errorcode;
 		}
 		
 		private String ConvertIPv4AddressErrorCodeToString(byte errorcode)
@@ -1319,10 +1319,10 @@ namespace MagicalFinder.WPF
 		{
 			var commonUtility = new CommonUtility();
 			// This runs before the gateway and address checks, which depend on the mask.
-			var byterr = commonUtility.CheckSubnetMask(subnetmask);
-		    errormessage = ConvertIPv4SubnetMaskErrorCodeToString(byterr);
+			var errorcode = commonUtility.CheckSubnetMask(subnetmask);
+		    errormessage = ConvertIPv4SubnetMaskErrorCodeToString(errorcode);
 		    
-		    if (byterr != 0)
+		    if (errorcode != 0)
 		    {
 		    	return false;
 		    }
@@ -1352,10 +1352,10 @@ namespace MagicalFinder.WPF
 		private bool CheckDefaultGateway(String gateway, String subnetmask, ref String errormessage)
 		{
 			var commonUtility = new CommonUtility();
-			var byterr = commonUtility.CheckDefaultGateway(gateway, subnetmask);
-		    errormessage = ConvertIPv4DefaultGatewayErrorCodeToString(byterr);
+			var errorcode = commonUtility.CheckDefaultGateway(gateway, subnetmask);
+		    errormessage = ConvertIPv4DefaultGatewayErrorCodeToString(errorcode);
 		    
-		    if (byterr != 0)
+		    if (errorcode != 0)
 		    {
 		    	return false;
 		    }
@@ -1386,10 +1386,10 @@ namespace MagicalFinder.WPF
 		private bool CheckDNS(String dnsaddr, String subnetmask, bool primary, ref String errormessage)
 		{
 			var commonUtility = new CommonUtility();
-			var byterr = commonUtility.CheckDNS(dnsaddr, subnetmask, primary);
-		    errormessage = ConvertIPv4DNSErrorCodeToString(byterr, primary);
+			var errorcode = commonUtility.CheckDNS(dnsaddr, subnetmask, primary);
+		    errormessage = ConvertIPv4DNSErrorCodeToString(errorcode, primary);
 		    
-		    if (byterr != 0)
+		    if (errorcode != 0)
 		    {
 		    	return false;
 		    }
@@ -1423,9 +1423,9 @@ namespace MagicalFinder.WPF
 			// Like CheckIPAddress, this returns the raw code so the caller can treat code 7 as a
 			// warning.
 			var commonUtility = new CommonUtility();
-			var byterr = commonUtility.CheckIPv6Address(ipaddr, app_ipaddr, gateway, dns);
-		    errormessage = ConvertIPv6AddressErrorCodeToString(byterr);
-		    return byterr;
+			var errorcode = commonUtility.CheckIPv6Address(ipaddr, app_ipaddr, gateway, dns);
+		    errormessage = ConvertIPv6AddressErrorCodeToString(errorcode);
+		    return errorcode;
 		}
 		
 		private String ConvertIPv6AddressErrorCodeToString(byte errorcode)
@@ -1453,10 +1453,10 @@ namespace MagicalFinder.WPF
 		{
 			var commonUtility = new CommonUtility();
 			// Receives the text after '/', or "0" when the entry had none.
-			var byterr = commonUtility.CheckIPv6AddressPrefix(prefix);
-		    errormessage = ConvertIPv6AddressPrefixErrorCodeToString(byterr);
+			var errorcode = commonUtility.CheckIPv6AddressPrefix(prefix);
+		    errormessage = ConvertIPv6AddressPrefixErrorCodeToString(errorcode);
 		    
-		    if (byterr != 0)
+		    if (errorcode != 0)
 		    {
 		    	return false;
 		    }
@@ -1480,10 +1480,10 @@ namespace MagicalFinder.WPF
 		{
 			var commonUtility = new CommonUtility();
 			// Called only when the IPv6 gateway is editable.
-			var byterr = commonUtility.CheckIPv6DefaultGateway(gateway);
-		    errormessage = ConvertIPv6DefaultGatewayErrorCodeToString(byterr);
+			var errorcode = commonUtility.CheckIPv6DefaultGateway(gateway);
+		    errormessage = ConvertIPv6DefaultGatewayErrorCodeToString(errorcode);
 		    
-		    if (byterr!=0)
+		    if (errorcode!=0)
 		    {
 		    	return false;
 		    }
@@ -1510,10 +1510,10 @@ namespace MagicalFinder.WPF
 			var commonUtility = new CommonUtility();
 			// Called twice from CheckInputParameters, first with primary true for the primary
 			// server and then with false for the secondary.
-			var byterr = commonUtility.CheckIPv6DNS(dnsaddr, primary);
-		    errormessage = ConvertIPv6DNSErrorCodeToString(byterr, primary);
+			var errorcode = commonUtility.CheckIPv6DNS(dnsaddr, primary);
+		    errormessage = ConvertIPv6DNSErrorCodeToString(errorcode, primary);
 		    
-		    if (byterr != 0)
+		    if (errorcode != 0)
 		    {
 		    	return false;
 		    }

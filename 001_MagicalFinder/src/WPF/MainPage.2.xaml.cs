@@ -49,7 +49,7 @@ namespace MagicalFinder.WPF
         /// Each NIC gets one entry with its own random xid. Replies are matched to the NIC that
         /// sent the request by that xid.
         /// </summary>
-        private static List<NICInfoParamter> NICInfoParamList = new List<NICInfoParamter> { };
+        private static List<NICInfoParameter> NICInfoParamList = new List<NICInfoParameter> { };
         private ReceivePacket IPv6V2_ReceivePacket { get; set; }
         private ReceivePacket IPv4V2_ReceivePacket { get; set; }
         private ReceivePacket IPv4V1_New_ReceivePacket { get; set; }
@@ -319,7 +319,7 @@ namespace MagicalFinder.WPF
 
                 // With no NIC there is nothing to send from, so the scan is skipped and the Update
                 // button stays usable.
-                if (PlatformUniqueUtility.GetNicInfomation().Count == 0)
+                if (PlatformUniqueUtility.GetNicInformation().Count == 0)
                 {
                     MessageBox.Show(Properties.Resources.NetworkUnconnect,
                         Properties.Resources.ApplicationName, MessageBoxButton.OK, MessageBoxImage.Error);
@@ -532,11 +532,11 @@ namespace MagicalFinder.WPF
         private void SendDiscoveryPacketSetting(ushort IPv6V2_RecvPort, ushort IPv4V2_RecvPort)
         {
             //  NICのデータを取得
-            List<PlatformUniqueUtility.NICParamter> NICInformationList = PlatformUniqueUtility.GetNicInfomation();
+            List<PlatformUniqueUtility.NICParameter> NICInformationList = PlatformUniqueUtility.GetNicInformation();
 
             NICInfoParamList.Clear();
             NICInfoParamList = null;
-            NICInfoParamList = new List<NICInfoParamter> { };
+            NICInfoParamList = new List<NICInfoParameter> { };
 
             CommonUtility CommonUtility = new CommonUtility();
 
@@ -544,7 +544,7 @@ namespace MagicalFinder.WPF
             for (int i = 0; i < NICInformationList.Count; i++)
             {
                 //  NICの数だけApfp_xid値のみ異なるレコードを確保
-                NICInfoParamter NICInfoParam = new NICInfoParamter();
+                NICInfoParameter NICInfoParam = new NICInfoParameter();
                 // A fresh random xid per NIC per scan lets a reply be tied to the NIC whose
                 // addresses it came back on.
                 NICInfoParam.apfp_xid = CommonUtility.GenerateRandomNumber();
@@ -974,7 +974,7 @@ namespace MagicalFinder.WPF
             }
         }
 
-        public struct NICInfoParamter
+        public struct NICInfoParameter
         {
             public uint apfp_xid;
             public string IPv4Address;

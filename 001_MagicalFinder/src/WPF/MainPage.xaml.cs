@@ -244,9 +244,9 @@ namespace MagicalFinder.WPF
 
                 // First throws when no entry has that MAC, for example after a new search has
                 // cleared the list; the catch below only logs it and the page stays as it is.
-                DeviceInformationPage DeviceInfomation = new DeviceInformationPage(result.First());
+                DeviceInformationPage DeviceInformation = new DeviceInformationPage(result.First());
 
-                NavigationService.Navigate(DeviceInfomation);
+                NavigationService.Navigate(DeviceInformation);
             }
             catch (Exception ex)
             {
@@ -288,9 +288,9 @@ namespace MagicalFinder.WPF
                        select DeviceInfo).ToList();
                 }
 
-                DeviceInformationPage DeviceInfomation = new DeviceInformationPage(result.First());
+                DeviceInformationPage DeviceInformation = new DeviceInformationPage(result.First());
 
-                NavigationService.Navigate(DeviceInfomation);
+                NavigationService.Navigate(DeviceInformation);
             }
             catch (Exception ex)
             {
@@ -313,9 +313,9 @@ namespace MagicalFinder.WPF
             // layout in AddRow breaks this lookup and the one in DeleteRow.
             App.Log.Trace("START", GetType().Name, MethodInfo.GetCurrentMethod().Name);
 
-            StackPanel stackPanel1 = (StackPanel)DeviceDataGrid.Children[DeviceDataGrid.Children.Count - 1];
-            Grid grid2 = (Grid)stackPanel1.Children[stackPanel1.Children.Count - 1];
-            Label MACAddress = (Label)grid2.Children[3];
+            StackPanel DeviceNameStackPanel = (StackPanel)DeviceDataGrid.Children[DeviceDataGrid.Children.Count - 1];
+            Grid DeviceAddressGrid = (Grid)DeviceNameStackPanel.Children[DeviceNameStackPanel.Children.Count - 1];
+            Label MACAddress = (Label)DeviceAddressGrid.Children[3];
             var result = (string)MACAddress.Content;
 
             App.Log.Trace("END " + result, GetType().Name, MethodInfo.GetCurrentMethod().Name);
@@ -335,9 +335,9 @@ namespace MagicalFinder.WPF
             App.Log.Trace("START", GetType().Name, MethodInfo.GetCurrentMethod().Name);
 
             Grid DeviceDataGrid = (Grid)DeviceDataBorder.Child;
-            StackPanel stackPanel1 = (StackPanel)DeviceDataGrid.Children[DeviceDataGrid.Children.Count - 1];
-            Grid grid2 = (Grid)stackPanel1.Children[stackPanel1.Children.Count - 1];
-            Label MACAddress = (Label)grid2.Children[3];
+            StackPanel DeviceNameStackPanel = (StackPanel)DeviceDataGrid.Children[DeviceDataGrid.Children.Count - 1];
+            Grid DeviceAddressGrid = (Grid)DeviceNameStackPanel.Children[DeviceNameStackPanel.Children.Count - 1];
+            Label MACAddress = (Label)DeviceAddressGrid.Children[3];
             var result = (string)MACAddress.Content;
 
             App.Log.Trace("END " + result, GetType().Name, MethodInfo.GetCurrentMethod().Name);
@@ -372,7 +372,7 @@ namespace MagicalFinder.WPF
 
                 // With no adapter there is nothing to send from. The user is told, the spinner is
                 // hidden, the search button is enabled again, and no search starts.
-                if (PlatformUniqueUtility.GetNicInfomation().Count == 0)
+                if (PlatformUniqueUtility.GetNicInformation().Count == 0)
                 {
                     MessageBox.Show(Properties.Resources.NetworkUnconnect, Properties.Resources.ApplicationName,
                         MessageBoxButton.OK, MessageBoxImage.Error);
@@ -555,10 +555,10 @@ namespace MagicalFinder.WPF
                                 }
 
                                 // デバイスリストに表示を試みる
-                                bool? file_list_add_and_update_status = UpdateFindDeviceList(device_data);
+                                bool? list_add_and_update_status = UpdateFindDeviceList(device_data);
                                 // falseの場合、デバイスリストのver1をver2で更新している
                                 // trueの場合、デバイスリストに新規デバイスを追加している
-                                if (file_list_add_and_update_status == null)
+                                if (list_add_and_update_status == null)
                                 {
                                     // nullの場合、更新不要のため何もしない
                                     continue;
@@ -570,7 +570,7 @@ namespace MagicalFinder.WPF
                                 // data, so each MAC keeps one row.
                                 await Dispatcher.BeginInvoke(new Action(() =>
                                 {
-                                    if (file_list_add_and_update_status == false)
+                                    if (list_add_and_update_status == false)
                                     {
                                         DeleteRow(device_data.apfp_mac);
                                     }
@@ -611,17 +611,17 @@ namespace MagicalFinder.WPF
             //************************************************
             // 送信するPPIPv4AddressとPPIPv6Addressを決める
             //************************************************
-            List<PlatformUniqueUtility.NICParamter> NICInformation = PlatformUniqueUtility.GetNicInfomation();
+            List<PlatformUniqueUtility.NICParameter> NICInformation = PlatformUniqueUtility.GetNicInformation();
 
             // A fresh list, with a new random xid per adapter, replaces the previous search's
             // list, so replies carrying old xids stop matching in RecvDiscoveryPacket.
             NICInfoParamList.Clear();
             NICInfoParamList = null;
-            NICInfoParamList = new List<NICInfoParamter>();
+            NICInfoParamList = new List<NICInfoParameter>();
             CommonUtility cu = new CommonUtility();
             for (int i = 0; i < NICInformation.Count; i++)
             {
-                NICInfoParamter param;
+                NICInfoParameter param;
                 param.apfp_xid = cu.GenerateRandomNumber();
                 param.IPv4Address = NICInformation[i].IPv4Address;
                 // The adapter's link-local IPv6 address is recorded here, not a global one.
@@ -798,12 +798,12 @@ namespace MagicalFinder.WPF
 
             foreach (Border Child in DeviceList.Children)
             {
-                StackPanel stackPanel1 = (StackPanel)((Grid)Child.Child).Children[1];
-                Grid grid2 = (Grid)stackPanel1.Children[stackPanel1.Children.Count - 1];
-                Label MACAddress = (Label)grid2.Children[3];
-                var lable_text = MACAddress.Content.ToString();
+                StackPanel DeviceNameStackPanel = (StackPanel)((Grid)Child.Child).Children[1];
+                Grid DeviceAddressGrid = (Grid)DeviceNameStackPanel.Children[DeviceNameStackPanel.Children.Count - 1];
+                Label MACAddress = (Label)DeviceAddressGrid.Children[3];
+                var label_text = MACAddress.Content.ToString();
 
-                if (lable_text == macaddress)
+                if (label_text == macaddress)
                 {
                     DeviceList.Children.Remove(Child);
                     break;
@@ -860,11 +860,11 @@ namespace MagicalFinder.WPF
             bi.UriSource = new Uri(resource, UriKind.Relative);
             bi.EndInit();
 
-            Image image2 = new Image();
-            image2.Source = bi;
-            image2.HorizontalAlignment = HorizontalAlignment.Right;
-            DeviceDataGrid.Children.Add(image2);
-            Grid.SetColumn(image2, 0);
+            Image DeviceImage = new Image();
+            DeviceImage.Source = bi;
+            DeviceImage.HorizontalAlignment = HorizontalAlignment.Right;
+            DeviceDataGrid.Children.Add(DeviceImage);
+            Grid.SetColumn(DeviceImage, 0);
 
             StackPanel DeviceNameStackPanel = new StackPanel();
             DeviceNameStackPanel.HorizontalAlignment = HorizontalAlignment.Left;
@@ -953,24 +953,24 @@ namespace MagicalFinder.WPF
                 Content = (!String.IsNullOrEmpty(ipv6address)) ? ipv6address : ""
             };
 
-            Grid DeviceAddressStackPanel = new Grid();
-            DeviceNameStackPanel.Children.Add(DeviceAddressStackPanel);
-            DeviceAddressStackPanel.HorizontalAlignment = HorizontalAlignment.Left;
-            DeviceAddressStackPanel.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Auto) });
-            DeviceAddressStackPanel.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(370, GridUnitType.Pixel) });
-            DeviceAddressStackPanel.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
-            DeviceAddressStackPanel.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
-            DeviceAddressStackPanel.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
+            Grid DeviceAddressGrid = new Grid();
+            DeviceNameStackPanel.Children.Add(DeviceAddressGrid);
+            DeviceAddressGrid.HorizontalAlignment = HorizontalAlignment.Left;
+            DeviceAddressGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Auto) });
+            DeviceAddressGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(370, GridUnitType.Pixel) });
+            DeviceAddressGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
+            DeviceAddressGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
+            DeviceAddressGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
 
             // Added in this fixed order: captions at indexes 0 to 2, then values at 3 to 5. The
             // MAC value at index 3 is what the row lookups read, and the collapse steps below use
             // these indexes.
-            DeviceAddressStackPanel.Children.Add(MACAddressLabel);
-            DeviceAddressStackPanel.Children.Add(IPv4AddressLabel);
-            DeviceAddressStackPanel.Children.Add(IPv6AddressLabel);
-            DeviceAddressStackPanel.Children.Add(MACAddressLabel2);
-            DeviceAddressStackPanel.Children.Add(IPv4AddressLabel2);
-            DeviceAddressStackPanel.Children.Add(IPv6AddressLabel2);
+            DeviceAddressGrid.Children.Add(MACAddressLabel);
+            DeviceAddressGrid.Children.Add(IPv4AddressLabel);
+            DeviceAddressGrid.Children.Add(IPv6AddressLabel);
+            DeviceAddressGrid.Children.Add(MACAddressLabel2);
+            DeviceAddressGrid.Children.Add(IPv4AddressLabel2);
+            DeviceAddressGrid.Children.Add(IPv6AddressLabel2);
 
             Grid.SetRow(MACAddressLabel, 0);
             Grid.SetColumn(MACAddressLabel, 0);
@@ -994,14 +994,14 @@ namespace MagicalFinder.WPF
             // and 5 for IPv6. Callers pass "" when an address is not to be shown.
             if (string.IsNullOrEmpty(ipv4address))
             {
-                DeviceAddressStackPanel.Children[1].Visibility = Visibility.Collapsed;
-                DeviceAddressStackPanel.Children[4].Visibility = Visibility.Collapsed;
+                DeviceAddressGrid.Children[1].Visibility = Visibility.Collapsed;
+                DeviceAddressGrid.Children[4].Visibility = Visibility.Collapsed;
             }
 
             if (string.IsNullOrEmpty(ipv6address))
             {
-                DeviceAddressStackPanel.Children[2].Visibility = Visibility.Collapsed;
-                DeviceAddressStackPanel.Children[5].Visibility = Visibility.Collapsed;
+                DeviceAddressGrid.Children[2].Visibility = Visibility.Collapsed;
+                DeviceAddressGrid.Children[5].Visibility = Visibility.Collapsed;
             }
 
             App.Log.Info("END", GetType().Name, MethodInfo.GetCurrentMethod().Name);

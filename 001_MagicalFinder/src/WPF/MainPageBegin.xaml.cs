@@ -21,7 +21,7 @@ namespace MagicalFinder.WPF
         /// One adapter's random xid with its IPv4 and link-local IPv6 address, kept to label the
         /// replies.
         /// </summary>
-        public struct NICInfoParamter
+        public struct NICInfoParameter
         {
             public uint apfp_xid;   // 16進で表示するときはToString()で"x8"を指定する
             public string IPv4Address;
@@ -32,6 +32,6 @@ namespace MagicalFinder.WPF
         //  xidと
         //  IPv4とリンクローカルIPv6アドレス（「送信先」というわけではない）
         // 各NICごとに保管している
-        private static List<NICInfoParamter> NICInfoParamList = new List<NICInfoParamter>();
+        private static List<NICInfoParameter> NICInfoParamList = new List<NICInfoParameter>();
     }
 }

@@ -24,10 +24,10 @@ namespace MagicalFinder.WPF
         /// NIC情報 取得
         /// </summary>
         /// <returns>NIC情報</returns>
-        public static List<NICParamter> GetNicInfomation()
+        public static List<NICParameter> GetNicInformation()
         {
             // NIC情報 列挙体変数
-            List<NICParamter> result = new List<NICParamter>();
+            List<NICParameter> result = new List<NICParameter>();
 
             // 有線NICもしくは無線NICが動作しているネットワークインターフェース分処理を実行する
             foreach (NetworkInterface NIC in
@@ -44,7 +44,7 @@ namespace MagicalFinder.WPF
                 if (0 < Properties.UnicastAddresses.Count)
                 {
                     // NIC情報 構造体変数
-                    NICParamter nicParam = new NICParamter();
+                    NICParameter nicParam = new NICParameter();
 
                     // NIC名の設定
                     nicParam.NICName = NIC.Name + " " + NIC.Description;
@@ -465,7 +465,7 @@ namespace MagicalFinder.WPF
         /// <summary>
         /// Adapter settings as text. Fields stay null when the adapter reports no matching value.
         /// </summary>
-        public struct NICParamter
+        public struct NICParameter
         {
             /// <summary>
             /// NIC名
