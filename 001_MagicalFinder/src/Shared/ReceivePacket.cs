@@ -81,10 +81,8 @@ namespace MagicalFinder.Shared
 
         public List<MagicalFinderLib.Shared.APFPStruct> getAPFPStructList(bool bDiscoveryPacket)
         {
-            List<MagicalFinderLib.Shared.APFPStruct> result = rp.getAPFPStructList(bDiscoveryPacket);
             // Null is passed on unchanged.
-            if (result == null) return null;
-            return result;
+            return rp.getAPFPStructList(bDiscoveryPacket);
         }
     }
 }

@@ -283,7 +283,7 @@ namespace MagicalFinder.WPF
                             // Status 1 with a nonce switches to digest. Status 1 without a nonce,
                             // or no reply at all, falls through to the plain path. Any other
                             // status is returned as is.
-                            if (query.Last().apfp_authstatus == 1)
+                            if (query.Last().apfp_authstatus == APFValue.APF_ERR_PASSWORD_WRONG)
                             {
                                 // 認証ステータスが1で認証要求(NONCE有り)の場合はDigest認証パケットを送信
                                 nonce = query.Last().apfp_digestauth_nonce;

@@ -339,7 +339,7 @@ namespace MagicalFinder.WPF
         {
         // This relies on Key.A through Key.F being consecutive values in the Key enum. Back is
         // also accepted through the decimal check.
-        return ((int)(InputKey) >= (int)Key.A && (int)(InputKey) <= (int)Key.F ||
+        return (InputKey >= Key.A && InputKey <= Key.F ||
             PlatformUniqueUtility.CheckDecimalKey(InputKey));
         }
 
@@ -352,9 +352,9 @@ namespace MagicalFinder.WPF
         {
             // Accepts only top-row digits, keypad digits or Backspace. Delete, arrows and Tab
             // return false.
-            if ((int)(InputKey) < (int)Key.D0 || (int)(InputKey) > (int)Key.D9)
+            if (InputKey < Key.D0 || InputKey > Key.D9)
             {
-                if ((int)(InputKey) < (int)Key.NumPad0 || (int)(InputKey) > (int)Key.NumPad9)
+                if (InputKey < Key.NumPad0 || InputKey > Key.NumPad9)
                 {
                     //BackSpaceは使用できるようにする
                     if (InputKey != Key.Back)
@@ -407,7 +407,7 @@ namespace MagicalFinder.WPF
             string helppath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
 
             // 日本語の場合
-            if (CultureInfo.CurrentCulture.LCID == (int)CultureInfo.GetCultureInfo("ja-JP").LCID)
+            if (CultureInfo.CurrentCulture.LCID == CultureInfo.GetCultureInfo("ja-JP").LCID)
             {
                 paramPath = System.IO.Path.Combine(helppath,"Manual/magicalfinder-help/index.html");
             }
@@ -432,7 +432,7 @@ namespace MagicalFinder.WPF
             string helppath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
 
             // 日本語の場合
-            if (CultureInfo.CurrentCulture.LCID == (int)CultureInfo.GetCultureInfo("ja-JP").LCID)
+            if (CultureInfo.CurrentCulture.LCID == CultureInfo.GetCultureInfo("ja-JP").LCID)
             {
                 paramPath = System.IO.Path.Combine(helppath,"Manual/SOFTWARE_LICENSE.html");
             }

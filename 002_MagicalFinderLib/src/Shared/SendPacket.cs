@@ -627,7 +627,7 @@ namespace MagicalFinderLib.Shared
 
             SendBuffer[2] = APF_IPV6_DNS_TAG;
 
-            SendBuffer[3] = (byte)dns_set_flag;
+            SendBuffer[3] = dns_set_flag;
 
             byte[] pPrimaryAddrBuf = IPAddress.Parse(primary_addr).GetAddressBytes();
             for (int i = 0; i < 16; i++)

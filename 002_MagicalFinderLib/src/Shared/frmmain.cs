@@ -121,9 +121,7 @@ namespace MagicalFinderLib.Shared
         {
             // Non-ASCII characters become '?' before encoding, so Decode does not give them back.
             Byte[] data = System.Text.Encoding.ASCII.GetBytes(str);
-            string ret = Convert.ToBase64String(data);
-
-            return ret;
+            return Convert.ToBase64String(data);
         }
         /// <summary>
         /// デコード
@@ -628,9 +626,7 @@ namespace MagicalFinderLib.Shared
         /// <returns></returns>
         private string ConvertBytestoIPAddress(byte[] ipaddr)
         {
-            System.Net.IPAddress IPValue = new System.Net.IPAddress(ipaddr);
-
-            return IPValue.ToString();
+            return new System.Net.IPAddress(ipaddr).ToString();
         }
         #endregion
     }
